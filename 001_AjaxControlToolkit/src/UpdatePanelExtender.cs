@@ -47,7 +47,7 @@ namespace AjaxControlToolkit
             IOperationResultSynchronizer _synchronizer;
             string _sessionID;
             public WorkReuestWrapper(IOperationExecutor executor, IOperationResultSynchronizer synchronizer, string sessionID )
-                : base(null, null, true, true, true, true)
+                : base((Delegate)null, null, true, true, true, true)
             {
                 // This placeholder is overwritten at the end of the constructor by the sessionID
                 // argument.

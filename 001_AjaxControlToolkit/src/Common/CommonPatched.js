@@ -1,0 +1,1 @@
+// The two behaviour scripts share no code.

@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="HierarchicData.asmx.cs" Class="ControlToolkitExtended.WebExample.HierarchicData" %>

@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
+using AjaxControlToolkit;
+using AjaxControlToolkit.LongOperations;
+using Xunit;
+
+namespace ControlToolkitExtended.Tests
+{
+    public class LongOperationResultManagerTests
+    {
+        [Serializable]
+        public class OtherState
+        {
+        }
+
+        private static readonly LongOperationResultManager Manager = LongOperationResultManager.Instance;
+
+        private static string StateFile(string sessionID, string processGUID)
+        {
+            return Path.Combine(LongOperationResultManager.GetHomePath("LongOperationsStorage"), sessionID + "~!~" + processGUID + ".xml");
+        }
+
+        [Fact]
+        public void StoredStateIsReadBackOnceFromItsFile()
+        {
+            string session = Guid.NewGuid().ToString("N"), process = Guid.NewGuid().ToString();
+
+            Manager.SetOperationState(session, process, new UpdatePanelExtenderEventArgs("result", DateTime.Now, ExecutionResultState.Successed));
+
+            Assert.True(File.Exists(StateFile(session, process)));
+            UpdatePanelExtenderEventArgs first = Manager.GetOperationState(session, process);
+            Assert.Equal(ExecutionResultState.Successed, first.ExecutionResultState);
+            Assert.Equal("result", first.ExecutionResult);
+            Assert.Equal(ExecutionResultState.NotFound, Manager.GetOperationState(session, process).ExecutionResultState);
+        }
+
+        [Fact]
+        public void ClearOperationStatesRemovesOnlyTheNamedSessionsFiles()
+        {
+            string cleared = Guid.NewGuid().ToString("N"), kept = Guid.NewGuid().ToString("N");
+            string first = Guid.NewGuid().ToString(), second = Guid.NewGuid().ToString();
+            UpdatePanelExtenderEventArgs state = new UpdatePanelExtenderEventArgs("", DateTime.Now, ExecutionResultState.Executing);
+            Manager.SetOperationState(cleared, first, state);
+            Manager.SetOperationState(cleared, second, state);
+            Manager.SetOperationState(kept, first, state);
+
+            Manager.ClearOperationStates(cleared);
+
+            Assert.False(File.Exists(StateFile(cleared, first)));
+            Assert.False(File.Exists(StateFile(cleared, second)));
+            Assert.True(File.Exists(StateFile(kept, first)));
+        }
+
+        [Fact]
+        public void FileOfAnotherTypeIsRefusedAndLeftInPlace()
+        {
+            string session = Guid.NewGuid().ToString("N"), process = Guid.NewGuid().ToString();
+            Manager.SetOperationState(session, Guid.NewGuid().ToString(), new UpdatePanelExtenderEventArgs());
+            using (FileStream file = File.Create(StateFile(session, process)))
+            {
+                new BinaryFormatter().Serialize(file, new OtherState());
+            }
+
+            Assert.Equal(ExecutionResultState.NotFound, Manager.GetOperationState(session, process).ExecutionResultState);
+            Assert.True(File.Exists(StateFile(session, process)));
+        }
+    }
+}
