@@ -1,0 +1,92 @@
+const { test, before, after } = require('node:test');
+const assert = require('node:assert');
+const { launch, open, assertNoErrors, children } = require('./browser');
+
+let browser;
+before(async () => { browser = await launch(); });
+after(() => browser.close());
+
+const arrows = '#link .ajax__breadcrumb_arrow';
+const listed = page => page.locator('li:visible').allTextContents();
+
+// GetChildren's count is random, so the cases that choose a child look for a key that has some.
+async function keyWithChildren() {
+    for (let i = 0; ; i++) {
+        const key = 'key' + Date.now() + '_' + i;
+        const items = await children(key);
+        if (items.length > 0) return { key, items };
+    }
+}
+
+// The levels after which an arrow stands.
+const arrowLevels = page => page.$$eval(arrows, found => found.map(arrow => arrow.previousSibling.textContent));
+
+test('Default.aspx: the arrow after a level lists its children, and a choice becomes the next level', async () => {
+    const page = await open(browser, '/Default.aspx');
+    assert.strictEqual(await page.textContent('#nGUPathLink'), 'Root > Second');
+    assert.strictEqual(await page.locator('#nGUPathLink .ajax__breadcrumb_arrow').count(), 2);
+    const rootChildren = await children('1');
+
+    await page.locator('#nGUPathLink .ajax__breadcrumb_arrow').first().click();
+    await page.waitForTimeout(1000);
+
+    assert.deepStrictEqual(await listed(page), rootChildren.map(item => item.First));
+    if (rootChildren.length > 0) {
+        const chosen = rootChildren[Math.min(3, rootChildren.length - 1)];
+        await page.click('li:visible >> text="' + chosen.First + '"');
+        assert.strictEqual(await page.textContent('#nGUPathLink'), 'Root > ' + chosen.First);
+        await page.locator('#nGUPathLink .ajax__breadcrumb_arrow').nth(1).click();
+        await page.waitForTimeout(1000);
+        assert.deepStrictEqual(await listed(page), (await children(chosen.Second)).map(item => item.First));
+
+        const [postBack] = await Promise.all([
+            page.waitForResponse(response => response.request().method() === 'POST'),
+            page.click('#nGUPathLink', { position: { x: 3, y: 5 } })
+        ]);
+        assert.match(await postBack.text(), new RegExp('>Root (>|&gt;) ' + chosen.First + '</a>'));
+    }
+    assertNoErrors(page);
+});
+
+test('ReadOnly shows no arrows, and MinSelectableLevel 2 none after Root', async () => {
+    const readOnly = await open(browser, '/tests/BreadCrumb.aspx?readonly=1');
+    assert.strictEqual(await readOnly.textContent('#link'), 'Root > Second');
+    assert.deepStrictEqual(await arrowLevels(readOnly), []);
+    assertNoErrors(readOnly);
+
+    const minLevel = await open(browser, '/tests/BreadCrumb.aspx?min=2');
+    assert.deepStrictEqual(await arrowLevels(minLevel), ['Second']);
+    assertNoErrors(minLevel);
+});
+
+test('AutoPostBackOnItemSelected posts the choice back and the server renders the new path', async () => {
+    const { key, items } = await keyWithChildren();
+    const page = await open(browser, '/tests/BreadCrumb.aspx?autopost=1&key=' + key);
+    await page.locator(arrows).first().click();
+    await page.waitForSelector('li:visible');
+
+    const [postBack] = await Promise.all([
+        page.waitForResponse(response => response.request().method() === 'POST'),
+        page.locator('li:visible').first().click()
+    ]);
+
+    assert.match(await postBack.text(), new RegExp('>Root (>|&gt;) ' + items[0].First + '</a>'));
+    await page.waitForLoadState();
+    assert.strictEqual(await page.textContent('#link'), 'Root > ' + items[0].First);
+    assertNoErrors(page);
+});
+
+test('OnClientItemSelected gets the chosen text and value', async () => {
+    const { key, items } = await keyWithChildren();
+    const page = await open(browser, '/tests/BreadCrumb.aspx?handler=1&key=' + key);
+    await page.locator(arrows).first().click();
+    await page.waitForSelector('li:visible');
+
+    await page.locator('li:visible').last().click();
+
+    const last = items[items.length - 1];
+    assert.deepStrictEqual(await page.evaluate(() => window.selectedItem), { text: last.First, value: last.Second });
+    assert.strictEqual(await page.textContent('#link'), 'Root > ' + last.First);
+    assert.ok(!(await page.isVisible('li')));
+    assertNoErrors(page);
+});
