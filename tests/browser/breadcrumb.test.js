@@ -18,6 +18,21 @@ async function keyWithChildren() {
     }
 }
 
+// Clicks an arrow and gives the texts listed once the web service has answered.
+async function openList(page, arrow) {
+    await Promise.all([page.waitForResponse(response => response.url().endsWith('/GetChildren')), arrow.click()]);
+    await page.waitForTimeout(200);
+    return listed(page);
+}
+
+// Opens the caller page on a root whose children exist, with the root's list open.
+async function openRootList(query) {
+    const { key, items } = await keyWithChildren();
+    const page = await open(browser, '/tests/BreadCrumb.aspx?' + query + '&key=' + key);
+    await openList(page, page.locator(arrows).first());
+    return { page, items };
+}
+
 // The levels after which an arrow stands.
 const arrowLevels = page => page.$$eval(arrows, found => found.map(arrow => arrow.previousSibling.textContent));
 
@@ -27,17 +42,15 @@ test('Default.aspx: the arrow after a level lists its children, and a choice bec
     assert.strictEqual(await page.locator('#nGUPathLink .ajax__breadcrumb_arrow').count(), 2);
     const rootChildren = await children('1');
 
-    await page.locator('#nGUPathLink .ajax__breadcrumb_arrow').first().click();
-    await page.waitForTimeout(1000);
+    const listedChildren = await openList(page, page.locator('#nGUPathLink .ajax__breadcrumb_arrow').first());
 
-    assert.deepStrictEqual(await listed(page), rootChildren.map(item => item.First));
+    assert.deepStrictEqual(listedChildren, rootChildren.map(item => item.First));
     if (rootChildren.length > 0) {
         const chosen = rootChildren[Math.min(3, rootChildren.length - 1)];
         await page.click('li:visible >> text="' + chosen.First + '"');
         assert.strictEqual(await page.textContent('#nGUPathLink'), 'Root > ' + chosen.First);
-        await page.locator('#nGUPathLink .ajax__breadcrumb_arrow').nth(1).click();
-        await page.waitForTimeout(1000);
-        assert.deepStrictEqual(await listed(page), (await children(chosen.Second)).map(item => item.First));
+        const grandChildren = (await children(chosen.Second)).map(item => item.First);
+        assert.deepStrictEqual(await openList(page, page.locator('#nGUPathLink .ajax__breadcrumb_arrow').nth(1)), grandChildren);
 
         const [postBack] = await Promise.all([
             page.waitForResponse(response => response.request().method() === 'POST'),
@@ -60,10 +73,7 @@ test('ReadOnly shows no arrows, and MinSelectableLevel 2 none after Root', async
 });
 
 test('AutoPostBackOnItemSelected posts the choice back and the server renders the new path', async () => {
-    const { key, items } = await keyWithChildren();
-    const page = await open(browser, '/tests/BreadCrumb.aspx?autopost=1&key=' + key);
-    await page.locator(arrows).first().click();
-    await page.waitForSelector('li:visible');
+    const { page, items } = await openRootList('autopost=1');
 
     const [postBack] = await Promise.all([
         page.waitForResponse(response => response.request().method() === 'POST'),
@@ -77,10 +87,7 @@ test('AutoPostBackOnItemSelected posts the choice back and the server renders th
 });
 
 test('OnClientItemSelected gets the chosen text and value', async () => {
-    const { key, items } = await keyWithChildren();
-    const page = await open(browser, '/tests/BreadCrumb.aspx?handler=1&key=' + key);
-    await page.locator(arrows).first().click();
-    await page.waitForSelector('li:visible');
+    const { page, items } = await openRootList('handler=1');
 
     await page.locator('li:visible').last().click();
 

@@ -57,12 +57,22 @@ test('a caller page starts from GetClientStartScript and gets ExecutionComplete'
     assertNoErrors(page);
 });
 
+test('a page that reserves an operation on its first load waits for it at once', async () => {
+    const page = await open(browser, '/tests/LongOperations.aspx?mode=onload');
+
+    await page.waitForSelector('#ppp', { state: 'visible' });
+    await page.waitForFunction(() => document.getElementById('result').textContent !== '', null, { timeout: 15000 });
+
+    assert.strictEqual(await page.textContent('#result'), 'complete: executed');
+    assertNoErrors(page);
+});
+
 test('a start is refused without an executor method, and a throwing executor ends with its message', async () => {
     const refused = await open(browser, '/tests/LongOperations.aspx?mode=none');
     const polls = [];
     refused.on('request', request => { if (request.url().includes('upec=upegs')) polls.push(request.url()); });
-    await refused.click('#startButton');
-    await refused.waitForTimeout(2000);
+    await Promise.all([refused.waitForEvent('dialog'), refused.click('#startButton')]);
+    await refused.waitForTimeout(1500);
     assert.deepStrictEqual(refused.dialogs, ['An error hase occured when starting process']);
     assert.deepStrictEqual(polls, []);
     assert.ok(!(await refused.isVisible('#ppp')));

@@ -4,7 +4,7 @@
 <%@ Import Namespace="AjaxControlToolkit.LongOperations" %>
 <script runat="server">
     // A caller's page that starts its operation from the client: ?mode=throws gives an executor
-    // that throws, ?mode=none names no executor method.
+    // that throws, ?mode=none names no executor method, ?mode=onload starts it on the first load.
     class Executor : IOperationExecutor
     {
         public bool Throws;
@@ -32,6 +32,8 @@
     void Page_Load(object sender, EventArgs e)
     {
         startButton.Attributes["onclick"] = upe.GetClientStartScript();
+        if (!IsPostBack && Request.QueryString["mode"] == "onload")
+            upe.ReserveLongOperation(GetExecutor());
     }
 
     void Completed(object sender, UpdatePanelExtenderEventArgs e)
