@@ -3,7 +3,6 @@
 # the tests' own pages beside it, and runs the browser tests.
 set -euo pipefail
 source "$(dirname "${BASH_SOURCE[0]}")/start.sh"
-PORT=${PORT:-8080}
 
 install
 build
