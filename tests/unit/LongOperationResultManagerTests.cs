@@ -56,7 +56,7 @@ namespace ControlToolkitExtended.Tests
         public void FileOfAnotherTypeIsRefusedAndLeftInPlace()
         {
             string session = Guid.NewGuid().ToString("N"), process = Guid.NewGuid().ToString();
-            Manager.SetOperationState(session, Guid.NewGuid().ToString(), new UpdatePanelExtenderEventArgs());
+            Directory.CreateDirectory(LongOperationResultManager.GetHomePath("LongOperationsStorage"));
             using (FileStream file = File.Create(StateFile(session, process)))
             {
                 new BinaryFormatter().Serialize(file, new OtherState());
