@@ -73,8 +73,8 @@ namespace AjaxControlToolkit
         #region Overrides
 
         /// <summary>
-        /// Renders the path as the link text, with each level's Value joined by " &gt; ". For
-        /// example, Home and Docs become "Home &gt; Docs".
+        /// Renders the path as the link text, with each level's Value HTML-encoded and joined by
+        /// " &gt; ". For example, Home and Docs become "Home &gt; Docs".
         /// </summary>
         protected override void OnPreRender(EventArgs e)
         {
@@ -93,7 +93,7 @@ namespace AjaxControlToolkit
 
                     for (int i = 0; i < currentPath.Count; i++)
                     {
-                        breadCrumbFullPath += currentPath[i].Value + " > ";
+                        breadCrumbFullPath += HttpUtility.HtmlEncode(currentPath[i].Value) + " > ";
                     }
 
                     // Removes the trailing " > " separator, which is 3 characters.

@@ -37,9 +37,7 @@ namespace AjaxControlToolkit
         }
 
         /// <summary>
-        /// The stop time is kept only for the Error state; for every other state it becomes the
-        /// moment of deserialization, so ExecutionTime then measures from the start to when the
-        /// object was read back.
+        /// The stop time is read back as stored, so ExecutionTime keeps the duration it had.
         /// </summary>
         protected UpdatePanelExtenderEventArgs(System.Runtime.Serialization.SerializationInfo info,
             System.Runtime.Serialization.StreamingContext context)
@@ -48,14 +46,9 @@ namespace AjaxControlToolkit
             _executionResultState = (ExecutionResultState)info.GetInt32("ExecutionResultState");
             _startExecutionTime = info.GetDateTime("StartExecutionTime");
 
-            if (_executionResultState == ExecutionResultState.Error)
-            {
-                // The key name must match the one written in GetObjectData, or GetDateTime throws
-                // a SerializationException.
-                _stopExecutionTime = info.GetDateTime("StopExecutionResult");
-            }
-            else
-                _stopExecutionTime = DateTime.Now;
+            // The key name must match the one written in GetObjectData, or GetDateTime throws
+            // a SerializationException.
+            _stopExecutionTime = info.GetDateTime("StopExecutionResult");
         }
 
         /// <summary>
@@ -76,9 +69,7 @@ namespace AjaxControlToolkit
             System.Runtime.Serialization.StreamingContext context)
         {
 
-            // Writes the stop time only for Error, and it writes the time of serialization rather
-            // than the stored stop time. The constructor above depends on this exact condition to
-            // know whether the key exists.
+            // Writes the stored stop time for every state; the constructor above reads it back.
             info.SetType(typeof(UpdatePanelExtenderEventArgs));
             info.AddValue("ExecutionResult", _executionResult);
 
@@ -86,10 +77,7 @@ namespace AjaxControlToolkit
 
             info.AddValue("ExecutionResultState", (int)_executionResultState);
 
-            if (_executionResultState == ExecutionResultState.Error)
-            {
-                info.AddValue("StopExecutionResult", DateTime.Now);
-            }
+            info.AddValue("StopExecutionResult", _stopExecutionTime);
         }
 
         /// <summary>

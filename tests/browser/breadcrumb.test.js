@@ -10,9 +10,10 @@ const arrows = '#link .ajax__breadcrumb_arrow';
 const listed = page => page.locator('li:visible').allTextContents();
 
 // GetChildren's count is random, so the cases that choose a child look for a key that has some.
+// The key, and so its children's texts, hold characters that HTML must encode.
 async function keyWithChildren() {
     for (let i = 0; ; i++) {
-        const key = 'key' + Date.now() + '_' + i;
+        const key = 'R&D < ' + Date.now() + '_' + i;
         const items = await children(key);
         if (items.length > 0) return { key, items };
     }
@@ -28,7 +29,7 @@ async function openList(page, arrow) {
 // Opens the caller page on a root whose children exist, with the root's list open.
 async function openRootList(query) {
     const { key, items } = await keyWithChildren();
-    const page = await open(browser, '/tests/BreadCrumb.aspx?' + query + '&key=' + key);
+    const page = await open(browser, '/tests/BreadCrumb.aspx?' + query + '&key=' + encodeURIComponent(key));
     await openList(page, page.locator(arrows).first());
     return { page, items };
 }
@@ -80,7 +81,8 @@ test('AutoPostBackOnItemSelected posts the choice back and the server renders th
         page.locator('li:visible').first().click()
     ]);
 
-    assert.match(await postBack.text(), new RegExp('>Root (>|&gt;) ' + items[0].First + '</a>'));
+    const encoded = items[0].First.replace(/&/g, '&amp;').replace(/</g, '&lt;');
+    assert.match(await postBack.text(), new RegExp('>Root (>|&gt;) ' + encoded + '</a>'));
     await page.waitForLoadState();
     assert.strictEqual(await page.textContent('#link'), 'Root > ' + items[0].First);
     assertNoErrors(page);

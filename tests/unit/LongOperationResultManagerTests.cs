@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
+using System.Threading;
 using AjaxControlToolkit;
 using AjaxControlToolkit.LongOperations;
 using Xunit;
@@ -19,6 +20,21 @@ namespace ControlToolkitExtended.Tests
         private static string StateFile(string sessionID, string processGUID)
         {
             return Path.Combine(LongOperationResultManager.GetHomePath("LongOperationsStorage"), sessionID + "~!~" + processGUID + ".xml");
+        }
+
+        // Runs the call on a thread of its own and gives what it threw; a call still retrying after
+        // ten seconds is aborted, so that it releases the store's lock, and fails the test.
+        private static Exception ThrownWithin(Action action)
+        {
+            Exception thrown = null;
+            Thread thread = new Thread(() => { try { action(); } catch (Exception e) { thrown = e; } });
+            thread.Start();
+            if (!thread.Join(10000))
+            {
+                thread.Abort();
+                Assert.Fail("The call still retries");
+            }
+            return thrown;
         }
 
         [Fact]
@@ -64,6 +80,25 @@ namespace ControlToolkitExtended.Tests
 
             Assert.Equal(ExecutionResultState.NotFound, Manager.GetOperationState(session, process).ExecutionResultState);
             Assert.True(File.Exists(StateFile(session, process)));
+        }
+
+        [Fact]
+        public void AFileThatCanNotBeWrittenOrOpenedEndsTheRetriesWithTheError()
+        {
+            string session = Guid.NewGuid().ToString("N"), process = Guid.NewGuid().ToString();
+            UpdatePanelExtenderEventArgs state = new UpdatePanelExtenderEventArgs("", DateTime.Now, ExecutionResultState.Executing);
+            // A folder in the state file's place can't be written.
+            Directory.CreateDirectory(StateFile(session, process));
+
+            Assert.IsType<UnauthorizedAccessException>(ThrownWithin(() => Manager.SetOperationState(session, process, state)));
+
+            Directory.Delete(StateFile(session, process));
+            Manager.SetOperationState(session, process, state);
+            using (new FileStream(StateFile(session, process), FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                Assert.IsAssignableFrom<IOException>(ThrownWithin(() => Manager.GetOperationState(session, process)));
+            }
+            Assert.Equal(ExecutionResultState.Executing, Manager.GetOperationState(session, process).ExecutionResultState);
         }
     }
 }

@@ -9,30 +9,32 @@ namespace ControlToolkitExtended.Tests
 {
     public class UpdatePanelExtenderEventArgsTests
     {
-        private static UpdatePanelExtenderEventArgs RoundTrip(UpdatePanelExtenderEventArgs args, int pauseMilliseconds)
+        // Serializes the arguments a while after they were built, and reads them back a while later.
+        private static UpdatePanelExtenderEventArgs RoundTrip(UpdatePanelExtenderEventArgs args)
         {
             BinaryFormatter formatter = new BinaryFormatter();
             MemoryStream stream = new MemoryStream();
+            Thread.Sleep(1500);
             formatter.Serialize(stream, args);
-            Thread.Sleep(pauseMilliseconds);
+            Thread.Sleep(1500);
             stream.Position = 0;
             return (UpdatePanelExtenderEventArgs)formatter.Deserialize(stream);
         }
 
         [Fact]
-        public void OnlyAnErrorKeepsItsStopTimeThroughSerialization()
+        public void EveryStateKeepsItsStopTimeThroughSerialization()
         {
-            DateTime start = DateTime.Now.AddSeconds(-10);
-            UpdatePanelExtenderEventArgs error = RoundTrip(new UpdatePanelExtenderEventArgs("failed", start, ExecutionResultState.Error), 1500);
+            foreach (ExecutionResultState state in new[] { ExecutionResultState.Error, ExecutionResultState.Successed })
+            {
+                DateTime start = DateTime.Now.AddSeconds(-10);
 
-            UpdatePanelExtenderEventArgs success = RoundTrip(new UpdatePanelExtenderEventArgs("done", DateTime.Now.AddSeconds(-10), ExecutionResultState.Successed), 1500);
+                UpdatePanelExtenderEventArgs args = RoundTrip(new UpdatePanelExtenderEventArgs("result", start, state));
 
-            Assert.Equal("failed", error.ExecutionResult);
-            Assert.Equal(ExecutionResultState.Error, error.ExecutionResultState);
-            Assert.Equal(start, error.StartExecutionTime);
-            Assert.Equal(10, error.TotalSeconds);
-            Assert.Equal("done", success.ExecutionResult);
-            Assert.Equal(11, success.TotalSeconds);
+                Assert.Equal("result", args.ExecutionResult);
+                Assert.Equal(state, args.ExecutionResultState);
+                Assert.Equal(start, args.StartExecutionTime);
+                Assert.Equal(10, args.TotalSeconds);
+            }
         }
     }
 }

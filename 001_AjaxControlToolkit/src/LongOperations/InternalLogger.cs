@@ -15,6 +15,8 @@ namespace AjaxControlToolkit.LongOperations
     /// </summary>
     public class InternalLogger
     {
+        private static readonly object _writeLock = new object();
+
         public static void DebugLogging(string message)
         {
             WriteMessage(message, "debug");
@@ -89,12 +91,14 @@ namespace AjaxControlToolkit.LongOperations
                 }
 
                 string path = GetHomePath(@"InnerLogs\") + categoryName + ".txt";
-                fileStream = new FileStream(path, FileMode.Append, FileAccess.Write);
-                // Writes UTF-16, so every writer appending to the same file must use this
-                // encoding.
-                var sw = new StreamWriter(fileStream, System.Text.Encoding.Unicode);
-                lock (sw)
+                // One writer at a time: a second open of the same file would fail while the first
+                // is still writing.
+                lock (_writeLock)
                 {
+                    fileStream = new FileStream(path, FileMode.Append, FileAccess.Write);
+                    // Writes UTF-16, so every writer appending to the same file must use this
+                    // encoding.
+                    var sw = new StreamWriter(fileStream, System.Text.Encoding.Unicode);
                     sw.WriteLine(message);
                     sw.Flush();
                     sw.Close();

@@ -21,6 +21,11 @@ namespace AjaxControlToolkit.LongOperations
         /// </summary>
         private static readonly string IdSeperator = "~!~";
 
+        /// <summary>
+        /// How many times a state file is tried before its last error is thrown.
+        /// </summary>
+        private static readonly int FileAttempts = 10;
+
         private class InstanceInitializer
         {
             internal static readonly LongOperationResultManager instance =
@@ -94,7 +99,8 @@ namespace AjaxControlToolkit.LongOperations
             lock (Instance)
             {
                 bool funcReturn = false;
-                // Retries until the write succeeds; only a thread abort leaves the loop early.
+                int attempts = 0;
+                // Retries a failed write; the last attempt's error or a thread abort ends the loop.
                 while (!funcReturn)
                 {
                     try
@@ -124,6 +130,10 @@ namespace AjaxControlToolkit.LongOperations
                     }
                     catch (Exception)
                     {
+                        if (++attempts == FileAttempts)
+                        {
+                            throw;
+                        }
                     }
                 }
             }
@@ -151,7 +161,9 @@ namespace AjaxControlToolkit.LongOperations
                 if (File.Exists(path))
                 {
                     bool funcResult = false;
+                    int attempts = 0;
 
+                    // Retries a failed read or delete; the last attempt's error ends the loop.
                     while (!funcResult)
                     {
                         try
@@ -182,6 +194,10 @@ namespace AjaxControlToolkit.LongOperations
                         }
                         catch (Exception)
                         {
+                            if (++attempts == FileAttempts)
+                            {
+                                throw;
+                            }
                         }
                     }
                 }
