@@ -23,7 +23,7 @@
             </Triggers>
             <ContentTemplate>
                 <asp:Label ID="labelHeader" runat="server" Text="Result:" /><br />
-                <asp:TextBox ID="labelResult" runat="server" TextMode="MultiLine" Rows="12" Columns="100" />
+                <asp:Label ID="labelResult" runat="server" />
             </ContentTemplate>
         </asp:UpdatePanel>
         <cte:UpdatePanelExtender ID="updatePanelExtender" runat="server" TargetControlID="contentUpdatePanel"

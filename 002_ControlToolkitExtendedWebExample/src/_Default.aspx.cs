@@ -41,7 +41,7 @@ namespace ControlToolkitExtended.WebExample {
                 {
                     // The step text is HTML, so whatever shows it must render markup rather than
                     // encode it.
-                    result += string.Format("step <b>[{0}]<b/> generated result [{1}]<br/>", i, Guid.NewGuid().ToString());
+                    result += string.Format("step <b>[{0}]</b> generated result [{1}]<br/>", i, Guid.NewGuid().ToString());
                     Thread.Sleep(1000);
                 }
 

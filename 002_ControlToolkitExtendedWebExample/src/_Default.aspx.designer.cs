@@ -20,7 +20,7 @@ namespace ControlToolkitExtended.WebExample {
 
         protected global::System.Web.UI.WebControls.Label labelHeader;
 
-        protected global::System.Web.UI.WebControls.TextBox labelResult;
+        protected global::System.Web.UI.WebControls.Label labelResult;
 
         protected global::AjaxControlToolkit.UpdatePanelExtender updatePanelExtender;
     }

@@ -2,7 +2,12 @@ const { test, before, after } = require('node:test');
 const assert = require('node:assert');
 const { launch, open, assertNoErrors } = require('./browser');
 
-const stepLine = /step <b>\[\d\]<b\/> generated result \[[0-9a-f-]{36}\]<br\/>/g;
+// Default.aspx's result, rendered as markup: the ten steps' bold numbers, each with its own line.
+const resultSteps = async page => ({
+    bold: await page.$$eval('#labelResult b', found => found.map(b => b.textContent)),
+    lines: ((await page.textContent('#labelResult')).match(/step \[\d\] generated result \[[0-9a-f-]{36}\]/g) || []).length
+});
+const tenSteps = { bold: ['[0]', '[1]', '[2]', '[3]', '[4]', '[5]', '[6]', '[7]', '[8]', '[9]'], lines: 10 };
 let browser;
 before(async () => { browser = await launch(); });
 after(() => browser.close());
@@ -17,7 +22,7 @@ test('Default.aspx: a started operation shows the popup, then its ten result lin
     await page.waitForFunction(() => parseInt(document.getElementById('ppsl').textContent) >= 2);
     await page.waitForSelector('#ppp', { state: 'hidden', timeout: 20000 });
 
-    assert.strictEqual((await page.inputValue('#labelResult')).match(stepLine).length, 10);
+    assert.deepStrictEqual(await resultSteps(page), tenSteps);
     assertNoErrors(page);
 });
 
@@ -38,10 +43,10 @@ test('Default.aspx: cancel aborts the operation without posting the form, and a 
     await page.waitForSelector('#ppp', { state: 'hidden' });
     await page.waitForTimeout(1500);
     assert.deepStrictEqual(posts, []);
-    assert.strictEqual((await page.inputValue('#labelResult')).trim(), '');
+    assert.strictEqual((await page.textContent('#labelResult')).trim(), '');
     await page.click('#startExecutionBtn');
-    await page.waitForFunction(() => document.getElementById('labelResult').value.includes('step'), null, { timeout: 20000 });
-    assert.strictEqual((await page.inputValue('#labelResult')).match(stepLine).length, 10);
+    await page.waitForFunction(() => document.getElementById('labelResult').textContent.includes('step'), null, { timeout: 20000 });
+    assert.deepStrictEqual(await resultSteps(page), tenSteps);
     assertNoErrors(page);
 });
 
