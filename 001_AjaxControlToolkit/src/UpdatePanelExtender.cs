@@ -51,15 +51,13 @@ namespace AjaxControlToolkit
             {
                 // This placeholder is overwritten at the end of the constructor by the sessionID
                 // argument.
-                Guid empty = Guid.Empty; _sessionID = empty.ToString();
+                _sessionID = Guid.Empty.ToString();
                 _executor = executor;
                 _synchronizer = synchronizer;
                 // The pool calls targetProc with procArgs. The single-element array matches
                 // DelegateWrapper's one state parameter.
-                DelegateWrapperDelegate direct = DelegateWrapper;
-                this.targetProc = direct;
-                object[] objArray1 = new object[1];
-                this.procArgs = objArray1;
+                this.targetProc = new DelegateWrapperDelegate(DelegateWrapper);
+                this.procArgs = new object[1];
                 this.procArg = null;
                 this._sessionID = sessionID;
             }
@@ -560,7 +558,7 @@ namespace AjaxControlToolkit
                 _serverMethodCalledWithFinishedState = false;
                 // The session ID is captured now, because the worker thread has no HttpContext.
                 WorkReuestWrapper request = new WorkReuestWrapper(executor, _synchronizer, this.Context.Session.SessionID);
-                _startedProcessGUID = (request.WorkRequestID.ToString());
+                _startedProcessGUID = request.WorkRequestID.ToString();
 
                 // set initial operation states
                 _synchronizer.SetOperationState(this.Context.Session.SessionID, _startedProcessGUID, new UpdatePanelExtenderEventArgs("", DateTime.Now, ExecutionResultState.Undefined));
@@ -678,7 +676,7 @@ namespace AjaxControlToolkit
         {
             base.OnPreRender(e);
             PopulateUpdatePanel();
-            string key, script;
+            string script;
             // method called with finished state, displaing result
             if (_serverMethodCalledWithFinishedState)
             {
@@ -748,10 +746,10 @@ namespace AjaxControlToolkit
         protected override IEnumerable<ScriptDescriptor> GetScriptDescriptors(Control targetControl)
         {
             List<ScriptDescriptor> res = null;
-            IEnumerable<ScriptDescriptor> bar = base.GetScriptDescriptors(targetControl);
-            if (bar != null)
+            IEnumerable<ScriptDescriptor> baseScriptDescriptors = base.GetScriptDescriptors(targetControl);
+            if (baseScriptDescriptors != null)
             {
-                res = new List<ScriptDescriptor>(bar);
+                res = new List<ScriptDescriptor>(baseScriptDescriptors);
                 for (int i = 0; i < res.Count; i++)
                 {
                     if (res[i] is ScriptBehaviorDescriptor)
@@ -815,9 +813,8 @@ namespace AjaxControlToolkit
                         {
                             if (_updatePanel != null)
                             {
-                                string startUpOperation = "{guid:" + _startedProcessGUID + "}";
                                 var val = new { guid = _startedProcessGUID, scr = scr };
-                                startUpOperation = _serializer.Serialize(val);
+                                string startUpOperation = _serializer.Serialize(val);
                                 ((ScriptBehaviorDescriptor)res[i]).AddProperty("startUpOperation", startUpOperation);
                             }
                         }
