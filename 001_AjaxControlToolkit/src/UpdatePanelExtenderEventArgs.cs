@@ -18,7 +18,7 @@ namespace AjaxControlToolkit
         private readonly System.DateTime _stopExecutionTime;
         private readonly ExecutionResultState _executionResultState;
         /// <summary>
-        /// Never assigned in the shown code; the TotalSeconds property derives its value from
+        /// Never assigned; the TotalSeconds property derives its value from
         /// ExecutionTime instead.
         /// </summary>
         private readonly int _totalSeconds;

@@ -9,7 +9,7 @@ namespace AjaxControlToolkit.LongOperations
     /// </summary>
     public class LongOperationExecutor
     {
-        private string _updatedControlID;
+        private string _contentControlID;
         private bool _trobberID;
 
         /// <summary>
@@ -17,9 +17,8 @@ namespace AjaxControlToolkit.LongOperations
         /// </summary>
         public string ContentControlID
         {
-            // Backs ContentControlID, despite the field's name.
-            get { return _updatedControlID; }
-            set { _updatedControlID = value; }
+            get { return _contentControlID; }
+            set { _contentControlID = value; }
         }
 
         /// <summary>
